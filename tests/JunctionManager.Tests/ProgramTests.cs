@@ -64,6 +64,7 @@ namespace MelnoRia.JunctionManager.Tests
                 Assert.False(Directory.Exists(folder.Sub("out", "direct")));
                 Assert.Equal("kept", File.ReadAllText(folder.Sub("inc1", "kept.txt")));
                 Assert.EndsWith("Removal successful!", output.Trim());
+                Assert.EndsWith("Removal successful!", Run("/undo", mapping).Trim());
             }
         }
 

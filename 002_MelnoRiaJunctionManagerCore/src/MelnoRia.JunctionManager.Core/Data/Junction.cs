@@ -75,6 +75,7 @@ namespace MelnoRia.JunctionManager.Core.Data
                     return true;
                 }
                 if (Directory.Exists(JunctionPath) && !DirectoryIsEmpty(JunctionPath)) return false;
+                return true;
             }
             catch
             {
