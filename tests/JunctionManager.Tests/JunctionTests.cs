@@ -65,14 +65,14 @@ namespace MelnoRia.JunctionManager.Tests
         {
             using (var folder = new TempFolder())
             {
-                Assert.True(new Junction(folder.Sub("link"), folder.Sub("inc2")).Activate());
-                var junction = new Junction(folder.Sub("link"), folder.Sub("inc1"));
+                Assert.True(new Junction(folder.Sub("link"), folder.Sub("inc1")).Activate());
+                var junction = new Junction(folder.Sub("link"), folder.Sub("inc2"));
                 Assert.Equal("The junction points to a different location than it is instructed to!", junction.ProblemDescription);
 
                 Assert.True(junction.Activate());
 
-                Assert.Equal(folder.Sub("inc1"), JunctionPoint.GetTarget(folder.Sub("link")));
-                Assert.True(Directory.Exists(folder.Sub("inc2")));
+                Assert.Equal(folder.Sub("inc2"), JunctionPoint.GetTarget(folder.Sub("link")));
+                Assert.Equal("kept", File.ReadAllText(folder.Sub("inc1", "kept.txt")));
             }
         }
     }

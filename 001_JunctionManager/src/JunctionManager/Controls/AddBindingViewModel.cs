@@ -34,7 +34,7 @@ namespace MelnoRia.JunctionManager.Controls
                 var changeDir = string.IsNullOrEmpty(_alias) || _alias.Substring(1, _alias.Length - 2) == DirectoryName || string.IsNullOrEmpty(DirectoryName);
                 _alias = value;
                 NotifyOfPropertyChange(() => Alias);
-                if (changeDir)
+                if (changeDir && !string.IsNullOrEmpty(_alias))
                 {
                     DirectoryName = _alias.Substring(1, _alias.Length - 2);
                 }

@@ -93,7 +93,7 @@ namespace MelnoRia.JunctionManager.Core.Data
                 {
                     if (!JunctionPoint.Exists(JunctionPath) || JunctionPoint.GetTarget(JunctionPath) != Target)
                     {
-                        if (Directory.Exists(JunctionPath) && !DirectoryIsEmpty(JunctionPath)) return false;
+                        if (!JunctionPoint.Exists(JunctionPath) && Directory.Exists(JunctionPath) && !DirectoryIsEmpty(JunctionPath)) return false;
                         JunctionPoint.Create(JunctionPath, Target, true);
                     }
                 }
