@@ -8,16 +8,12 @@ namespace MelnoRia.JunctionManager.Core
     {
         public static void SafeInvoke<T>(this Action<T> func, T o)
         {
-            var tmp = func;
-
-            tmp?.Invoke(o);
+            func?.Invoke(o);
         }
 
         public static void SafeInvoke(this Action func)
         {
-            var tmp = func;
-
-            tmp?.Invoke();
+            func?.Invoke();
         }
 
         public static ObservableCollection<T> ToObservable<T>(this IEnumerable<T> observable)

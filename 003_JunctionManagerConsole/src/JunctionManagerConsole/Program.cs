@@ -46,8 +46,8 @@ namespace MelnoRia.JunctionManagerConsole
             Console.WriteLine("Parsing " + path + " ..");
             IResult<XmlJunctionMapping> result = XmlJunctionMapping.Load(path);
 
-            ((IResult)result).Problems.ForEach(Console.WriteLine);
-            if (!((IResult)result).Success)
+            result.Problems.ForEach(Console.WriteLine);
+            if (!result.Success)
             {
                 Console.WriteLine("Cannot continue, fix errors first.");
                 return;
