@@ -25,9 +25,9 @@ namespace MelnoRia.JunctionManager.Core.Data
             }
         }
 
-        public Junction(string junction, string target)
+        public Junction(string junctionPath, string target)
         {
-            JunctionPath = junction;
+            JunctionPath = junctionPath;
             Target = target;
         }
 

@@ -116,25 +116,25 @@ namespace MelnoRia.JunctionManager.Core.Data
             List<string> errors = new List<string>();
 
             var bindings =
-                (from junction in doc.Descendants("managed").Descendants("includes").Elements("junctionbinding")
-                let alias = junction.Attribute("alias")
-                let target = junction.Attribute("target")
+                (from include in doc.Descendants("managed").Descendants("includes").Elements("junctionbinding")
+                let alias = include.Attribute("alias")
+                let target = include.Attribute("target")
                 where alias != null && !string.IsNullOrEmpty(alias.Value)
                    && target != null && !string.IsNullOrEmpty(target.Value)
                 select new JunctionBinding(new Alias(alias.Value), target.Value)).ToList();
 
-            var dct = new Dictionary<string, object>();
+            var usedAliases = new Dictionary<string, object>();
             foreach (var binding in bindings.ToArray())
             {
-                if (dct.ContainsKey(binding.Alias.AliasName))
+                if (usedAliases.ContainsKey(binding.Alias.AliasName))
                 {
-                    var obj = dct[binding.Alias.AliasName];
-                    errors.Add($"Cannot include junction binding '{binding}' as its alias is already used by '{obj}'.");
+                    var owner = usedAliases[binding.Alias.AliasName];
+                    errors.Add($"Cannot include junction binding '{binding}' as its alias is already used by '{owner}'.");
                     bindings.Remove(binding);
                     continue;
                 }
 
-                dct.Add(binding.Alias.AliasName, binding);
+                usedAliases.Add(binding.Alias.AliasName, binding);
             }
 
             mapping._mapper = new BindingMapper(bindings);
@@ -142,25 +142,25 @@ namespace MelnoRia.JunctionManager.Core.Data
             #region Projects
 
             var projectsToAdd =
-                (from junction in doc.Descendants("managed").Descendants("projects").Elements("project")
-                let alias = junction.Attribute("alias")
-                let loc = junction.Attribute("location")
+                (from project in doc.Descendants("managed").Descendants("projects").Elements("project")
+                let alias = project.Attribute("alias")
+                let loc = project.Attribute("location")
                 where alias != null && !string.IsNullOrEmpty(alias.Value)
                    && loc != null && !string.IsNullOrEmpty(loc.Value)
                 select new { Alias = alias.Value, Location = loc.Value }).ToList();
 
-            dct = new Dictionary<string, object>();
+            usedAliases = new Dictionary<string, object>();
             foreach (var project in projectsToAdd.ToArray())
             {
-                if (dct.ContainsKey(project.Alias))
+                if (usedAliases.ContainsKey(project.Alias))
                 {
-                    var obj = dct[project.Alias];
-                    errors.Add($"Cannot include project '{project}', as its alias is already used by '{obj}'.");
+                    var owner = usedAliases[project.Alias];
+                    errors.Add($"Cannot include project '{project}', as its alias is already used by '{owner}'.");
                     projectsToAdd.Remove(project);
                     continue;
                 }
 
-                dct.Add(project.Alias, project);
+                usedAliases.Add(project.Alias, project);
             }
 
             foreach (var proj in projectsToAdd)
@@ -185,9 +185,9 @@ namespace MelnoRia.JunctionManager.Core.Data
                 }
 
                 var projectBindingsInXml =
-                    from junction in projectInXml.Elements("binding")
-                    let alias = junction.Attribute("alias")
-                    let target = junction.Attribute("target")
+                    from binding in projectInXml.Elements("binding")
+                    let alias = binding.Attribute("alias")
+                    let target = binding.Attribute("target")
                     where alias != null && !string.IsNullOrEmpty(alias.Value)
                        && target != null && !string.IsNullOrEmpty(target.Value)
                     select new ProjectJunctionBinding(alias.Value, new Alias(target.Value));
@@ -281,10 +281,10 @@ namespace MelnoRia.JunctionManager.Core.Data
 
             foreach (var binding in Bindings)
             {
-                var newC = new XElement("junctionbinding");
-                newC.SetAttributeValue("alias", binding.Alias.AliasName);
-                newC.SetAttributeValue("target", binding.Target);
-                bindings.Add(newC);
+                var includeElement = new XElement("junctionbinding");
+                includeElement.SetAttributeValue("alias", binding.Alias.AliasName);
+                includeElement.SetAttributeValue("target", binding.Target);
+                bindings.Add(includeElement);
             }
 
             root.Add(bindings);
@@ -293,10 +293,10 @@ namespace MelnoRia.JunctionManager.Core.Data
 
             foreach (var junction in Junctions)
             {
-                var newC = new XElement("junction");
-                newC.SetAttributeValue("path", junction.JunctionPath);
-                newC.SetAttributeValue("target", junction.Target);
-                junctions.Add(newC);
+                var junctionElement = new XElement("junction");
+                junctionElement.SetAttributeValue("path", junction.JunctionPath);
+                junctionElement.SetAttributeValue("target", junction.Target);
+                junctions.Add(junctionElement);
             }
 
             root.Add(junctions);
@@ -316,20 +316,20 @@ namespace MelnoRia.JunctionManager.Core.Data
 
             foreach (var junction in Junctions)
             {
-                var value = false;
+                var failed = false;
                 string reason = "IO problem";
 
                 try
                 {
-                    value = !junction.Deactivate();
+                    failed = !junction.Deactivate();
                 }
                 catch (Exception e)
                 {
-                    value = true;
+                    failed = true;
                     reason = e.Message;
                 }
 
-                if (value)
+                if (failed)
                 {
                     result++;
 
@@ -344,20 +344,20 @@ namespace MelnoRia.JunctionManager.Core.Data
 
                 foreach (var junction in project.Junctions)
                 {
-                    var value = false;
+                    var failed = false;
                     string reason = "IO problem";
 
                     try
                     {
-                        value = !junction.Deactivate();
+                        failed = !junction.Deactivate();
                     }
                     catch (Exception e)
                     {
-                        value = true;
+                        failed = true;
                         reason = e.Message;
                     }
 
-                    if (value)
+                    if (failed)
                     {
                         failedHere++;
 
@@ -389,26 +389,26 @@ namespace MelnoRia.JunctionManager.Core.Data
 
             int result = 0;
 
-            foreach (var junctions in Junctions)
+            foreach (var junction in Junctions)
             {
-                var value = false;
+                var failed = false;
                 string reason = "IO problem";
 
                 try
                 {
-                    value = !junctions.Activate();
+                    failed = !junction.Activate();
                 }
                 catch (Exception e)
                 {
-                    value = true;
+                    failed = true;
                     reason = e.Message;
                 }
 
-                if (value)
+                if (failed)
                 {
                     result++;
 
-                    Output.SafeInvoke($"Failed activating the junction at '{junctions.JunctionPath}'. Reason: {reason}");
+                    Output.SafeInvoke($"Failed activating the junction at '{junction.JunctionPath}'. Reason: {reason}");
                 }
             }
 
@@ -421,19 +421,19 @@ namespace MelnoRia.JunctionManager.Core.Data
                 foreach (var junction in project.Junctions)
                 {
                     string reason = "IO problem";
-                    var value = false;
+                    var failed = false;
 
                     try
                     {
-                        value = !junction.Activate();
+                        failed = !junction.Activate();
                     }
                     catch (Exception e)
                     {
-                        value = true;
+                        failed = true;
                         reason = e.Message;
                     }
 
-                    if (value)
+                    if (failed)
                     {
                         failedHere++;
 
