@@ -7,7 +7,7 @@ namespace MelnoRia.JunctionManager.Elements
     {
         private readonly ProjectJunctionBinding _binding;
 
-        public ProjectJunctionBinding Bindings
+        public ProjectJunctionBinding Binding
         {
             get { return _binding; }
         }

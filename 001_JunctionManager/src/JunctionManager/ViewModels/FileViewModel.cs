@@ -420,9 +420,9 @@ namespace MelnoRia.JunctionManager.ViewModels
 				return;
 			}
 
-			int junctionProblems = Junctions.Count(k => !k.IsActive);
-			int projectProblems = Projects.Count(l => !l.Healthy);
-			int includeProblems = Includes.Count(o => !o.IsActive);
+			int junctionProblems = Junctions.Count(j => !j.IsActive);
+			int projectProblems = Projects.Count(p => !p.Healthy);
+			int includeProblems = Includes.Count(i => !i.IsActive);
 
 			if (junctionProblems + projectProblems + includeProblems != 0)
 			{

@@ -33,7 +33,7 @@ namespace MelnoRia.JunctionManager.ViewModels
                 _results.Add(new JunctionMappingInfo(mapping.Contains("\\") ? mapping.Substring(mapping.LastIndexOf("\\", StringComparison.Ordinal)+1) : mapping, res));
             }
             
-            var save = new Action<JunctionMappingInfo>(m =>
+            var delete = new Action<JunctionMappingInfo>(m =>
                              {
                                  if (m == null)
                                      return;
@@ -46,13 +46,13 @@ namespace MelnoRia.JunctionManager.ViewModels
 
             foreach (var m in _results)
             {
-                m.OnDelete = save;
+                m.OnDelete = delete;
             }
             _results.CollectionChanged += (sender, args) =>
                                               {
                                                   if (args.NewItems != null && args.NewItems.Count > 0)
                                                   {
-                                                      args.NewItems.OfType<JunctionMappingInfo>().ToList().ForEach(a => a.OnDelete = save);
+                                                      args.NewItems.OfType<JunctionMappingInfo>().ToList().ForEach(a => a.OnDelete = delete);
                                                   }
                                               };
         }

@@ -132,16 +132,16 @@ namespace MelnoRia.JunctionManager.ViewModels
                 if (Location != _projectInfo.Location && Directory.Exists(_projectInfo.Location))
                 {
                     var old = new DirectoryInfo(_projectInfo.Location);
-                    var tbm =
+                    var oldJunctions =
                         old.EnumerateDirectories().Where(junction => JunctionPoint.Exists(junction.FullName)).Select(
                             junction => junction.FullName).ToList();
-                    if (tbm.Any() &&
+                    if (oldJunctions.Any() &&
                         MessageBox.Show(
                             string.Format(
                                 "At the old location ('{0}') are {1} active junctions, that will no longer be managed by this program. Do you want to remove them?",
-                                _projectInfo.Location, tbm.Count), "Confirm", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                _projectInfo.Location, oldJunctions.Count), "Confirm", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
-                        foreach (var junc in tbm)
+                        foreach (var junc in oldJunctions)
                         {
                             try
                             {
@@ -157,7 +157,7 @@ namespace MelnoRia.JunctionManager.ViewModels
                     }
                 }
 
-                var project = new Project(_projectInfo.Alias, Location, Bindings.Select(b => b.Bindings).ToList(),
+                var project = new Project(_projectInfo.Alias, Location, Bindings.Select(b => b.Binding).ToList(),
                                           _projectInfo.Project.Mapper);
                 var info = new ProjectInfo(project);
                 foreach(var junc in project.Junctions)
@@ -195,16 +195,16 @@ namespace MelnoRia.JunctionManager.ViewModels
             }
             var win = IoC.Get<IWindowManager>();
             var addBindingViewModel = new AddBindingViewModel(Location, possibleIncludes.Select(x => new Alias(x.Alias)));
-            dynamic obj = new System.Dynamic.ExpandoObject();
-            obj.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            obj.ShowInTaskbar = false;
-            obj.Title = "Add binding";
+            dynamic settings = new System.Dynamic.ExpandoObject();
+            settings.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            settings.ShowInTaskbar = false;
+            settings.Title = "Add binding";
             addBindingViewModel.OnSave += (bind) =>
                                               {
                                                   Bindings.Add(new ProjectJunctionBindingInfo(bind, ()=>Aliases));
                                                   MakeDirty();
                                               };
-            win.ShowDialog(addBindingViewModel, null, obj);
+            win.ShowDialog(addBindingViewModel, null, settings);
         }
 
         public bool CanRemoveBinding
@@ -224,12 +224,12 @@ namespace MelnoRia.JunctionManager.ViewModels
         {
             if(SelectedBinding == null)
                 return;
-            int inx = Bindings.IndexOf(SelectedBinding);
+            int index = Bindings.IndexOf(SelectedBinding);
             Bindings.Remove(SelectedBinding);
             MakeDirty();
-            while(inx >= Bindings.Count)
-                inx--;
-            SelectedBinding = inx == -1 ? null : Bindings[inx];
+            while(index >= Bindings.Count)
+                index--;
+            SelectedBinding = index == -1 ? null : Bindings[index];
         }
 
         private string[] Aliases
